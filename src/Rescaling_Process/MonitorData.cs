@@ -37,7 +37,7 @@ namespace Cybevel.Rescaling_Process
         /// <param name="monitors">モニタデータ配列</param>
         /// <param name="rescaledMonitors">リスケール後モニタ配列</param>
         /// <returns>0</returns>
-        internal int Add(int device, int count, int sop, float[] triggers, float[] monitors, float[] rescaledMonitors)
+        internal int Add(int device, int count, int sop, float[] triggers, float[] monitors, float[] rescaledMonitors = null)
         {
             // Monitor entries are keyed by device, sweep count and SOP only; Range is always -1,
             // so lookups elsewhere must also match Range == -1.

@@ -49,7 +49,7 @@ namespace Cybevel.Rescaling_Process
         /// <param name="powers">パワーデータ配列</param>
         /// <param name="rescaledPowers">リスケール後パワーデータ配列</param>
         /// <returns>0</returns>
-        internal int Add(int device, int slot, int channel, int range, int sop, int count, float[] powers, float[] rescaledPowers)
+        internal int Add(int device, int slot, int channel, int range, int sop, int count, float[] powers, float[] rescaledPowers = null)
         {
             // メモリの最適化
             Cybevel.STSProcess.CommonMethods.Memory_Zip(System.Diagnostics.Process.GetCurrentProcess().Handle);

@@ -332,7 +332,7 @@ namespace Cybevel.Rescaling_Process
                     // them unchanged.
                     if (rawObj.IndexDataType == RawItem.RawItemDataType.Processed) continue;
 
-                    if (monitor_216flag && MonitorRefdata.Exist_Data(rawObj.Device, rawObj.SweepCount, (Cybevel.STSProcess.SopNumber)rawObj.SOP))
+                    if (monitor_216flag && MonitorRefdata.Exist_Data(rawObj.Device, rawObj.SweepCount, rawObj.SOP))
                     {
                         SearchKey = rawObj.Device;
                     }
@@ -344,10 +344,10 @@ namespace Cybevel.Rescaling_Process
                     }
 
 
-                    result = MonitorRefdata.Get_Rescaling_Index(SearchKey, rawObj.SweepCount, (Cybevel.STSProcess.SopNumber)rawObj.SOP, out indexs);
+                    result = MonitorRefdata.Get_Rescaling_Index(SearchKey, rawObj.SweepCount, rawObj.SOP, out indexs);
                     if (result != 0) break;
 
-                    result = Refdata.Set_Rescaling_Index(rawObj.Device, rawObj.Slot, rawObj.Channel, rawObj.Range, (Cybevel.STSProcess.SopNumber)rawObj.SOP, indexs);
+                    result = Refdata.Set_Rescaling_Index(rawObj.Device, rawObj.Slot, rawObj.Channel, rawObj.Range, rawObj.SOP, indexs);
                     if (result != 0) break;
                     RawDataCount++;
                 }
@@ -376,7 +376,7 @@ namespace Cybevel.Rescaling_Process
 
                     if (rawObj.IndexDataType == RawItem.RawItemDataType.Processed) continue;
 
-                    if (monitor_216flag && MonitorRawdata.Exist_Data(rawObj.Device, rawObj.SweepCount, (Cybevel.STSProcess.SopNumber)rawObj.SOP))
+                    if (monitor_216flag && MonitorRawdata.Exist_Data(rawObj.Device, rawObj.SweepCount, rawObj.SOP))
                     {
                         SearchKey = rawObj.Device;
                     }
@@ -386,9 +386,9 @@ namespace Cybevel.Rescaling_Process
                     }
 
 
-                    result = MonitorRawdata.Get_Rescaling_Index(SearchKey, rawObj.SweepCount, (Cybevel.STSProcess.SopNumber)rawObj.SOP, out indexs);
+                    result = MonitorRawdata.Get_Rescaling_Index(SearchKey, rawObj.SweepCount, rawObj.SOP, out indexs);
                     if (result != 0) break;
-                    result = Rawdata.Set_Rescaling_Index(rawObj.Device, rawObj.Slot, rawObj.Channel, rawObj.Range, (Cybevel.STSProcess.SopNumber)rawObj.SOP, indexs);
+                    result = Rawdata.Set_Rescaling_Index(rawObj.Device, rawObj.Slot, rawObj.Channel, rawObj.Range, rawObj.SOP, indexs);
                     if (result != 0) break;
                     RawDataCount++;
                 }
@@ -420,7 +420,7 @@ namespace Cybevel.Rescaling_Process
 
                     if (rawObj.IndexDataType == RawItem.RawItemDataType.Processed) continue;
 
-                    if (monitor_216flag && MonitorRefdata.Exist_Data(rawObj.Device, rawObj.SweepCount, (Cybevel.STSProcess.SopNumber)rawObj.SOP))
+                    if (monitor_216flag && MonitorRefdata.Exist_Data(rawObj.Device, rawObj.SweepCount, rawObj.SOP))
                     {
                         SearchKey = rawObj.Device;
                     }
@@ -429,10 +429,10 @@ namespace Cybevel.Rescaling_Process
                         SearchKey = MonitorRefdata.FirstOrDefault().Device;
                     }
 
-                    result = MonitorRefdata.Get_Rescaling_Index_TSLMonitor(SearchKey, rawObj.SweepCount, (Cybevel.STSProcess.SopNumber)rawObj.SOP, out indexs);
+                    result = MonitorRefdata.Get_Rescaling_Index_TSLMonitor(SearchKey, rawObj.SweepCount, rawObj.SOP, out indexs);
                     if (result != 0) break;
 
-                    result = Refdata.Set_Rescaling_Index_TSLMonitor(rawObj.Device, rawObj.Slot, rawObj.Channel, rawObj.Range, (Cybevel.STSProcess.SopNumber)rawObj.SOP, indexs);
+                    result = Refdata.Set_Rescaling_Index_TSLMonitor(rawObj.Device, rawObj.Slot, rawObj.Channel, rawObj.Range, rawObj.SOP, indexs);
                     if (result != 0) break;
                     RawDataCount++;
                 }
@@ -460,7 +460,7 @@ namespace Cybevel.Rescaling_Process
 
                     if (rawObj.IndexDataType == RawItem.RawItemDataType.Processed) continue;
 
-                    if (monitor_216flag && MonitorRawdata.Exist_Data(rawObj.Device, rawObj.SweepCount, (Cybevel.STSProcess.SopNumber)rawObj.SOP))
+                    if (monitor_216flag && MonitorRawdata.Exist_Data(rawObj.Device, rawObj.SweepCount, rawObj.SOP))
                     {
                         SearchKey = rawObj.Device;
                     }
@@ -469,10 +469,10 @@ namespace Cybevel.Rescaling_Process
                         SearchKey = MonitorRawdata.FirstOrDefault().Device;
                     }
 
-                    result = MonitorRawdata.Get_Rescaling_Index_TSLMonitor(SearchKey, rawObj.SweepCount, (Cybevel.STSProcess.SopNumber)rawObj.SOP, out indexs);
+                    result = MonitorRawdata.Get_Rescaling_Index_TSLMonitor(SearchKey, rawObj.SweepCount, rawObj.SOP, out indexs);
                     if (result != 0) break;
 
-                    result = Rawdata.Set_Rescaling_Index_TSLMonitor(rawObj.Device, rawObj.Slot, rawObj.Channel, rawObj.Range, (Cybevel.STSProcess.SopNumber)rawObj.SOP, indexs);
+                    result = Rawdata.Set_Rescaling_Index_TSLMonitor(rawObj.Device, rawObj.Slot, rawObj.Channel, rawObj.Range, rawObj.SOP, indexs);
                     if (result != 0) break;
                     RawDataCount++;
                 }
@@ -699,22 +699,22 @@ namespace Cybevel.Rescaling_Process
             CommonMethods.CopyArray(ref rawData, rawObj.Powers);
             RawItem rawObj2 = null;
             int SearchKey = 0;
-            if (!MonitorRawdata.Exist_Data(setting.MPMNumber, setting.SweepCount, (Cybevel.STSProcess.SopNumber)setting.SOP))
+            if (!MonitorRawdata.Exist_Data(setting.MPMNumber, setting.SweepCount, setting.SOP))
             {
                 // If no device has data, SearchKey stays 0 and the lookup below uses device 0.
                 foreach (var item in MonitorRawdata)
                 {
-                    if (MonitorRawdata.Exist_Data(item.Device, item.SweepCount, (Cybevel.STSProcess.SopNumber)item.SOP))
+                    if (MonitorRawdata.Exist_Data(item.Device, item.SweepCount, item.SOP))
                     {
                         SearchKey = item.Device;
                         break;
                     }
                 }
-                result = MonitorRawdata.Get(SearchKey, setting.SweepCount, (Cybevel.STSProcess.SopNumber)setting.SOP, out rawObj2);
+                result = MonitorRawdata.Get(SearchKey, setting.SweepCount, setting.SOP, out rawObj2);
             }
             else
             {
-                result = MonitorRawdata.Get(setting.MPMNumber, setting.SweepCount, (Cybevel.STSProcess.SopNumber)setting.SOP, out rawObj2);
+                result = MonitorRawdata.Get(setting.MPMNumber, setting.SweepCount, setting.SOP, out rawObj2);
             }
 
             if (result != 0 || rawObj2 == null)
@@ -752,21 +752,21 @@ namespace Cybevel.Rescaling_Process
             int result = 0;
             RawItem rawObj = null;
             int SearchKey = 0;
-            if (!MonitorRawdata.Exist_Data(setting.MPMNumber, setting.SweepCount, (Cybevel.STSProcess.SopNumber)setting.SOP))
+            if (!MonitorRawdata.Exist_Data(setting.MPMNumber, setting.SweepCount, setting.SOP))
             {
                 foreach (var item in MonitorRawdata)
                 {
-                    if (MonitorRawdata.Exist_Data(item.Device, item.SweepCount, (Cybevel.STSProcess.SopNumber)item.SOP))
+                    if (MonitorRawdata.Exist_Data(item.Device, item.SweepCount, item.SOP))
                     {
                         SearchKey = item.Device;
                         break;
                     }
                 }
-                result = MonitorRawdata.Get(SearchKey, setting.SweepCount, (Cybevel.STSProcess.SopNumber)setting.SOP, out rawObj);
+                result = MonitorRawdata.Get(SearchKey, setting.SweepCount, setting.SOP, out rawObj);
             }
             else
             {
-                result = MonitorRawdata.Get(setting.MPMNumber, setting.SweepCount, (Cybevel.STSProcess.SopNumber)setting.SOP, out rawObj);
+                result = MonitorRawdata.Get(setting.MPMNumber, setting.SweepCount, setting.SOP, out rawObj);
             }
 
             if (result != 0 || rawObj == null)
@@ -808,7 +808,7 @@ namespace Cybevel.Rescaling_Process
                     // data is not overwritten.
                     if (rawObj.MonitorDataType == RawItem.RawItemDataType.Processed) continue;
 
-                    if (monitor_216flag && MonitorRefdata.Exist_Data(rawObj.Device, rawObj.SweepCount, (Cybevel.STSProcess.SopNumber)rawObj.SOP))
+                    if (monitor_216flag && MonitorRefdata.Exist_Data(rawObj.Device, rawObj.SweepCount, rawObj.SOP))
                     {
                         SearchKey = rawObj.Device;
                     }
@@ -818,14 +818,14 @@ namespace Cybevel.Rescaling_Process
                     }
 
                     RawItem obj = null;
-                    result = Refdata.Get(rawObj.Device, rawObj.Slot, rawObj.Channel, rawObj.Range, (Cybevel.STSProcess.SopNumber)rawObj.SOP, out obj);
+                    result = Refdata.Get(rawObj.Device, rawObj.Slot, rawObj.Channel, rawObj.Range, rawObj.SOP, out obj);
 
                     // error
                     if (result != 0)
                         break;
                     RawItem objMonitor = null;
 
-                    result = MonitorRefdata.Get(SearchKey, rawObj.SweepCount, (Cybevel.STSProcess.SopNumber)rawObj.SOP, out objMonitor);
+                    result = MonitorRefdata.Get(SearchKey, rawObj.SweepCount, rawObj.SOP, out objMonitor);
 
                     // error
                     if (result != 0)
