@@ -63,6 +63,7 @@ namespace STSProcess.Tests
             // The target table above descends; an ascending sweep cannot be mapped onto it.
             Assert.Equal(0, sts.Set_Sweep_Wavelength_Table(new[] { 1559.0, 1560.0 }));
             Assert.Equal(BadInput, sts.Cal_RefData_Rescaling());
+            Assert.Equal(BadInput, sts.Cal_RefData_Rescaling());
         }
 
         [Theory]
@@ -251,6 +252,13 @@ namespace STSProcess.Tests
             monitorSetting.MPMNumber = 3;
             Assert.Equal(0, sts.Get_Meas_Monitor_Rawdata(monitorSetting, ref monitor));
             Assert.Equal(new float[] { 1, 1, 1, 1 }, monitor);
+
+            // The monitor was rescaled in another mode and holds no TSL index, so new power in
+            // TSL mode is left unrescaled.
+            sts.Set_Rescaling_Setting(RescalingMode.Freerun_TSLMonitor);
+            sts.Add_Meas_MPMData_CH(new float[4], Setting(1));
+            Assert.Equal(0, sts.Cal_MeasData_Rescaling());
+            Assert.Equal(-1114, sts.Get_Meas_Power_Rawdata(Setting(1), ref power));
         }
 
         [Fact]

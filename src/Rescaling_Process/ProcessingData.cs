@@ -508,7 +508,6 @@ namespace Cybevel.Rescaling_Process
             var preWaveTemp = SweepWavelengths[0];
             var interval = 0.0;
 
-            targetIndexs = new float[TargetWavelengths.Length];
             bool soptupUp;
             bool targetUp;
 
@@ -523,6 +522,8 @@ namespace Cybevel.Rescaling_Process
             // Opposite directions cannot be mapped by the forward-only search below, so they are
             // rejected.
             if (soptupUp != targetUp) return STSDLL.ERR_BAD_INPUT_PARAMETER;
+
+            targetIndexs = new float[TargetWavelengths.Length];
 
             for (var targetCount = 0; targetCount < targetIndexs.Length; targetCount++)
             {
