@@ -47,9 +47,7 @@ namespace Cybevel.STSProcess
             int RowCount = data.GetRowLength();
             int ColumnCount = data.GetColumnLength();
 
-            // r == RowCount passes this check and then fails on array access with
-            // IndexOutOfRangeException.
-            if (r > RowCount || r < 0) throw new Exception("Can't find this row.");
+            if (r >= RowCount || r < 0) throw new Exception("Can't find this row.");
 
             float[] ret = new float[ColumnCount];
             for (int col = 0; col < ColumnCount; col++)
@@ -70,9 +68,7 @@ namespace Cybevel.STSProcess
             int RowCount = data.GetRowLength();
             int ColumnCount = data.GetColumnLength();
 
-            // c == column count passes this check and then fails on array access with
-            // IndexOutOfRangeException.
-            if (c > data.GetColumnLength() || c < 0) throw new Exception("Can not find this column.");
+            if (c >= data.GetColumnLength() || c < 0) throw new Exception("Can not find this column.");
 
             float[] ret = new float[RowCount];
             for (int row = 0; row < RowCount; row++)
@@ -302,9 +298,28 @@ namespace Cybevel.STSProcess
             // Elimination.
             for (int i = 0; i < RowLength; i++)
             {
-                // There is no pivoting or zero check. A zero diagonal gives infinity and the
-                // result fills with Inf or NaN instead of throwing. Example: [[0,1],[1,0]] fails
-                // here even though it is invertible.
+                // Partial pivoting: the row at or below i with the largest |A[t,i]| is swapped
+                // into row i, so an invertible matrix such as [[0,1],[1,0]] never divides by 0.
+                int s = i;
+                for (int t = i + 1; t < RowLength; t++)
+                {
+                    if (Math.Abs(A[t, i]) > Math.Abs(A[s, i])) s = t;
+                }
+
+                // the matrix has no inverse matrix
+                if (A[s, i] == 0) throw new Exception("The inverse matrix has no inverse matrix");
+
+                for (int j = 0; j < ColumnLength; j++)
+                {
+                    float tmp = A[s, j];
+                    A[s, j] = A[i, j];
+                    A[i, j] = tmp;
+
+                    tmp = B[s, j];
+                    B[s, j] = B[i, j];
+                    B[i, j] = tmp;
+                }
+
                 double p = 1.0f / A[i, i];
                 for (int j = 0; j < ColumnLength; j++)
                 {
@@ -393,11 +408,27 @@ namespace Cybevel.STSProcess
             // Solve the simultaneous equations of 第1行, 第2行 .. 第n行.
             for (int k = 0; k < RowLength; k++)
             {
+                // Partial pivoting: the row at or below k with the largest |pfMatInv[t,k]| is swapped
+                // into row k, so a zero diagonal of an invertible matrix is never divided by.
+                int s = k;
+                for (int t = k + 1; t < RowLength; t++)
+                {
+                    if (Math.Abs(pfMatInv[t, k]) > Math.Abs(pfMatInv[s, k])) s = t;
+                }
+
+                // the matrix has no inverse matrix
+                if (pfMatInv[s, k] == 0) throw new Exception("The inverse matrix has no inverse matrix");
+
+                for (int j = 0; j < 2 * ColumnLength; j++)
+                {
+                    double tmp = pfMatInv[s, j];
+                    pfMatInv[s, j] = pfMatInv[k, j];
+                    pfMatInv[k, j] = tmp;
+                }
+
                 // All divide number of the k-th row by the diagonal component of the kth row.
                 if (pfMatInv[k, k] != 1.0)
                 {
-                    // There is no pivoting. A zero diagonal produces Inf or NaN rather than an
-                    // exception.
                     double lfDiag = pfMatInv[k, k];
                     pfMatInv[k, k] = 1.0;
                     // The division starts at k+1 because A[k,k] was set to 1 directly above.
