@@ -338,9 +338,8 @@ namespace Cybevel.Rescaling_Process
                     }
                     else if (RawDataCount == 0)
                     {
-                        // FirstOrDefault on an empty MonitorRefdata yields null, and reading
-                        // .Device from it then throws.
-                        SearchKey = MonitorRefdata.FirstOrDefault().Device;
+                        // With no monitor entry the lookup below fails and returns its error.
+                        SearchKey = MonitorRefdata.FirstOrDefault()?.Device ?? 0;
                     }
 
 
@@ -382,7 +381,7 @@ namespace Cybevel.Rescaling_Process
                     }
                     else if (RawDataCount == 0)
                     {
-                        SearchKey = MonitorRawdata.FirstOrDefault().Device;
+                        SearchKey = MonitorRawdata.FirstOrDefault()?.Device ?? 0;
                     }
 
 
@@ -426,7 +425,7 @@ namespace Cybevel.Rescaling_Process
                     }
                     else if (RawDataCount == 0)
                     {
-                        SearchKey = MonitorRefdata.FirstOrDefault().Device;
+                        SearchKey = MonitorRefdata.FirstOrDefault()?.Device ?? 0;
                     }
 
                     result = MonitorRefdata.Get_Rescaling_Index_TSLMonitor(SearchKey, rawObj.SweepCount, rawObj.SOP, out indexs);
@@ -466,7 +465,7 @@ namespace Cybevel.Rescaling_Process
                     }
                     else if (RawDataCount == 0)
                     {
-                        SearchKey = MonitorRawdata.FirstOrDefault().Device;
+                        SearchKey = MonitorRawdata.FirstOrDefault()?.Device ?? 0;
                     }
 
                     result = MonitorRawdata.Get_Rescaling_Index_TSLMonitor(SearchKey, rawObj.SweepCount, rawObj.SOP, out indexs);
@@ -814,7 +813,7 @@ namespace Cybevel.Rescaling_Process
                     }
                     else if (RawDataCount == 0)
                     {
-                        SearchKey = MonitorRefdata.FirstOrDefault().Device;
+                        SearchKey = MonitorRefdata.FirstOrDefault()?.Device ?? 0;
                     }
 
                     RawItem obj = null;

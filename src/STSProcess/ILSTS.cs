@@ -114,7 +114,7 @@ namespace Cybevel.STSProcess
                 if (moniItem.MonitorDataType != RawItem.RawItemDataType.Processed)
                 {
                     //monitor data need to be resampling
-                    return (int)ReturnValue.ERROR_SWEEPCOUNT_INVALID;
+                    return (int)ReturnValue.ERROR_MONITOR_DATA;
                 }
 
                 float[] _il;
