@@ -374,8 +374,8 @@ namespace Cybevel.Rescaling_Process
                 float[] rescaledPowers = null;
 
                 // 目標値が設定されているコレクションがあった場合
-                if (item.PowerDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Original && item.Powers != null// 0.25ms average
-                    && item.IndexDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Processed && item.MPMIndexs != null)
+                if (item.PowerDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Original && item.Powers != null
+                    && item.IndexDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Processed && item.MPMIndexs != null)// 0.25ms average
                 {
                     // リスケール
                     Cybevel.STSProcess.CommonMethods.RescalingData(item.MPMIndexs, item.Powers, out rescaledPowers);
