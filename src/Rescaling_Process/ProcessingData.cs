@@ -508,20 +508,20 @@ namespace Cybevel.Rescaling_Process
             var preWaveTemp = SweepWavelengths[0];
             var interval = 0.0;
 
-            bool soptupUp;
+            bool sweepUp;
             bool targetUp;
 
             // Direction is judged only from the first and last entries; equal ends count as
             // descending.
-            if (SweepWavelengths[0] < SweepWavelengths[SweepWavelengths.Length - 1]) soptupUp = true;
-            else soptupUp = false;
+            if (SweepWavelengths[0] < SweepWavelengths[SweepWavelengths.Length - 1]) sweepUp = true;
+            else sweepUp = false;
 
             if (TargetWavelengths[0] < TargetWavelengths[TargetWavelengths.Length - 1]) targetUp = true;
             else targetUp = false;
 
             // Opposite directions cannot be mapped by the forward-only search below, so they are
             // rejected.
-            if (soptupUp != targetUp) return STSDLL.ERR_BAD_INPUT_PARAMETER;
+            if (sweepUp != targetUp) return STSDLL.ERR_BAD_INPUT_PARAMETER;
 
             targetIndexs = new float[TargetWavelengths.Length];
 

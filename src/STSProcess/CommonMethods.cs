@@ -42,27 +42,27 @@ namespace Cybevel.STSProcess
             // sum, so float error does not build up. Example: 1550, 1551, 0.25 gives 1550,
             // 1550.25, 1550.5, 1550.75, 1551.
             List<double> Wl_Table = new List<double>();
-            double wavelegth = startwave;
+            double wavelength = startwave;
             int n = 0;
 
             // Equal start and stop take the descending branch and give a single entry. Step must
             // be positive, otherwise neither loop ends.
             if (startwave < endwave)
             {
-                while (wavelegth <= endwave)
+                while (wavelength <= endwave)
                 {
-                    Wl_Table.Add(wavelegth);
+                    Wl_Table.Add(wavelength);
                     n++;
-                    wavelegth = Math.Round(stepwave * n + startwave, 5);
+                    wavelength = Math.Round(stepwave * n + startwave, 5);
                 }
             }
             else
             {
-                while (wavelegth >= endwave)
+                while (wavelength >= endwave)
                 {
-                    Wl_Table.Add(wavelegth);
+                    Wl_Table.Add(wavelength);
                     n++;
-                    wavelegth = Math.Round(startwave - stepwave * n, 5);
+                    wavelength = Math.Round(startwave - stepwave * n, 5);
                 }
             }
             return Wl_Table.ToArray();
@@ -81,7 +81,7 @@ namespace Cybevel.STSProcess
             return (float)(10 * Math.Log10(value));
         }
 
-        private static Double Conver2Power(float value)
+        private static Double Convert2Power(float value)
         {
             // The result passes through float, so it only has float precision despite the double
             // return type.
@@ -105,7 +105,7 @@ namespace Cybevel.STSProcess
         /// <returns>Deciable (dBm) data</returns>
         public static double Cal_dBm_To_mW(float value)
         {
-            return Conver2Power(value);
+            return Convert2Power(value);
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace Cybevel.STSProcess
         public static double Cal_dBm_To_W(float value)
         {
             // dBm minus 30 is dBW, so 0 dBm becomes -30 and then 0.001 W.
-            return Conver2Power(value - 30);
+            return Convert2Power(value - 30);
         }
 
 

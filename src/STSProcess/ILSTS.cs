@@ -26,45 +26,45 @@ namespace Cybevel.STSProcess
             {
                 return (int)ReturnValue.ERROR_SWEEPCOUNT_INVALID;
             }
-            RawItem maxSweepCountItem = null;
+            RawItem powerItem = null;
             if (Rawdata.Count > 1)
             {
                 // The lookup is only tried when there are several items; otherwise the first item
                 // is used.
-                Rawdata.Get(1, 1, 1, -1, 1, out maxSweepCountItem);
+                Rawdata.Get(1, 1, 1, -1, 1, out powerItem);
             }
-            if (maxSweepCountItem == null)
+            if (powerItem == null)
             {
-                maxSweepCountItem = Rawdata.FirstOrDefault();
+                powerItem = Rawdata.FirstOrDefault();
             }
             // Power must already be resampled onto the common grid before IL.
-            if (maxSweepCountItem.PowerDataType != RawItem.RawItemDataType.Processed)
+            if (powerItem.PowerDataType != RawItem.RawItemDataType.Processed)
             {
                 //power data need to be resampling
                 return (int)ReturnValue.ERROR_POWER_DATA;
             }
 
-            RawItem maxSweepMoniItem = null;
+            RawItem moniItem = null;
             if (MonitorRawdata.Count < 1)
             {
                 return (int)ReturnValue.ERROR_SWEEPCOUNT_INVALID;
             }
             if (MonitorRawdata.Count > 1)
             {
-                MonitorRawdata.Get(1, 1, 1, out maxSweepMoniItem);
+                MonitorRawdata.Get(1, 1, 1, out moniItem);
             }
-            if (maxSweepMoniItem == null)
+            if (moniItem == null)
             {
-                maxSweepMoniItem = MonitorRawdata.FirstOrDefault();
+                moniItem = MonitorRawdata.FirstOrDefault();
             }
-            if (maxSweepMoniItem.MonitorDataType != RawItem.RawItemDataType.Processed)
+            if (moniItem.MonitorDataType != RawItem.RawItemDataType.Processed)
             {
                 //monitor data need to be resampling
                 return (int)ReturnValue.ERROR_MONITOR_DATA;
             }
 
             float[] _ilData = null;
-            int _re = Cal_IL(maxSweepCountItem, maxSweepMoniItem, out _ilData);
+            int _re = Cal_IL(powerItem, moniItem, out _ilData);
             if (_re < 0)
             {
                 return _re;
@@ -140,7 +140,7 @@ namespace Cybevel.STSProcess
         /// <param name="rawItem"></param>
         /// <param name="ilData"></param>
         /// <returns></returns>
-        private int Cal_IL(RawItem rawItem, RawItem moniITem, out float[] ilData)
+        private int Cal_IL(RawItem rawItem, RawItem moniItem, out float[] ilData)
         {
             ilData = null;
             //get the reference data
@@ -171,14 +171,14 @@ namespace Cybevel.STSProcess
             }
             // All four arrays must have equal length because the IL loop indexes them with the
             // same i.
-            if (refItem.Monitors.Length != moniITem.Monitors.Length || refItem.Powers.Length != refItem.Monitors.Length)
+            if (refItem.Monitors.Length != moniItem.Monitors.Length || refItem.Powers.Length != refItem.Monitors.Length)
             {
                 //the power array length mismatch between measure and reference
                 //may caused by using wrong reference data
                 return (int)ReturnValue.ERROR_ILCALCUATION_MISMATCH_REF;
             }
 
-            ilData = Cal_IL(rawItem.Powers, moniITem.Monitors, refItem.Powers, refItem.Monitors);
+            ilData = Cal_IL(rawItem.Powers, moniItem.Monitors, refItem.Powers, refItem.Monitors);
             return (int)ReturnValue.NORMAL;
         }
 
@@ -307,14 +307,14 @@ namespace Cybevel.STSProcess
                             //monitor data need to be resampling
                             return (int)ReturnValue.ERROR_MONITOR_DATA;
                         }
-                        float[,] _data1 = new float[2, _moniData_Temp.Monitors.Length];
+                        float[,] _rangeData = new float[2, _moniData_Temp.Monitors.Length];
                         for (int i = 0; i < _moniData_Temp.Monitors.Length; i++)
                         {
-                            _data1[0, i] = _moniData_Temp.Monitors[i];
-                            _data1[1, i] = _item.Powers[i];
+                            _rangeData[0, i] = _moniData_Temp.Monitors[i];
+                            _rangeData[1, i] = _item.Powers[i];
                         }
                         // Keyed by range; if the same range appears twice, the last one wins.
-                        _moniPower[_item.Range] = _data1;
+                        _moniPower[_item.Range] = _rangeData;
                     }
                 }
 
@@ -464,13 +464,13 @@ namespace Cybevel.STSProcess
                             //monitor data need to be resampling
                             return (int)ReturnValue.ERROR_MONITOR_DATA;
                         }
-                        float[,] _data1 = new float[2, _moniData_Temp.Monitors.Length];
+                        float[,] _rangeData = new float[2, _moniData_Temp.Monitors.Length];
                         for (int i = 0; i < _moniData_Temp.Monitors.Length; i++)
                         {
-                            _data1[0, i] = _moniData_Temp.Monitors[i];
-                            _data1[1, i] = _item.Powers[i];
+                            _rangeData[0, i] = _moniData_Temp.Monitors[i];
+                            _rangeData[1, i] = _item.Powers[i];
                         }
-                        _moniPower[_item.Range] = _data1;
+                        _moniPower[_item.Range] = _rangeData;
                     }
                 }
 
@@ -479,9 +479,9 @@ namespace Cybevel.STSProcess
                 if (item.SOP == 0)
                 {
                     //keep every range except Range 1
-                    foreach (var aa in _moniPower.Where(e => e.Key != 1))
+                    foreach (var keyValue in _moniPower.Where(e => e.Key != 1))
                     {
-                        _range_for_0SOP[aa.Key] = aa.Value;
+                        _range_for_0SOP[keyValue.Key] = keyValue.Value;
                     }
                 }
                 else if (item.SOP > 1)

@@ -63,7 +63,7 @@ namespace Cybevel.STSProcess
         /// </summary>
         /// <param name="data">Matrix</param>
         /// <param name="c">Column count</param>
-        public static float[] GetColumin(this float[,] data, int c)
+        public static float[] GetColumn(this float[,] data, int c)
         {
             int RowCount = data.GetRowLength();
             int ColumnCount = data.GetColumnLength();
