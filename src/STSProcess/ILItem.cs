@@ -1,6 +1,3 @@
-using System;
-using Cybevel.STSProcess;
-
 namespace Cybevel.STSProcess
 {
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
 using Cybevel.Rescaling_Process;
 
 namespace Cybevel.STSProcess

@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using Cybevel.STSProcess;
 
 namespace Cybevel.STSProcess
 {
