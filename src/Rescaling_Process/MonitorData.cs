@@ -1,5 +1,7 @@
+using Cybevel.STSProcess;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 
 namespace Cybevel.Rescaling_Process
@@ -7,7 +9,7 @@ namespace Cybevel.Rescaling_Process
     /// <summary>
     /// モニタイデータ
     /// </summary>
-    public class MonitorData : List<Cybevel.STSProcess.RawItem>
+    public class MonitorData : List<RawItem>
     {
         /// <summary>
         /// SMEモード
@@ -40,7 +42,7 @@ namespace Cybevel.Rescaling_Process
         {
             // Monitor entries are keyed by device, sweep count and SOP only; Range is always -1,
             // so lookups elsewhere must also match Range == -1.
-            Cybevel.STSProcess.RawItem temp = null;
+            RawItem temp = null;
 
             // デバイスで抽出
             temp = this.FirstOrDefault(q => q.Device == device && q.SweepCount == count && q.SOP == sop && q.Range == -1);
@@ -49,7 +51,7 @@ namespace Cybevel.Rescaling_Process
             // rather than adding a duplicate, so null arrays leave earlier data in place.
             if (temp == null)
             {
-                temp = new Cybevel.STSProcess.RawItem()
+                temp = new RawItem()
                 {
                     Device = device,
                     Slot = 0,
@@ -68,14 +70,14 @@ namespace Cybevel.Rescaling_Process
             {
                 // Fresh trigger indices reset the index state to Original, so Set_Rescaling_Index
                 // will process this entry again.
-                temp.IndexDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Original;
+                temp.IndexDataType = RawItem.RawItemDataType.Original;
                 temp.TriggerIndexs = triggers;
             }
 
             // 生データがあるときは、そのまま上書き
             if (monitors != null)
             {
-                temp.MonitorDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Original;
+                temp.MonitorDataType = RawItem.RawItemDataType.Original;
                 temp.Monitors = monitors;
             }
 
@@ -84,13 +86,13 @@ namespace Cybevel.Rescaling_Process
             {
                 // Rescaled monitors are applied after raw monitors, so when both are passed the
                 // rescaled array wins and the entry is marked Processed.
-                temp.MonitorDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Processed;
+                temp.MonitorDataType = RawItem.RawItemDataType.Processed;
                 temp.Monitors = rescaledMonitors;
             }
 
             // Powers are cleared on every call, whatever was passed, because this collection holds
             // monitor data only.
-            temp.PowerDataType = Cybevel.STSProcess.RawItem.RawItemDataType.NoData;
+            temp.PowerDataType = RawItem.RawItemDataType.NoData;
             temp.Powers = null;
 
             return 0;
@@ -104,7 +106,7 @@ namespace Cybevel.Rescaling_Process
         /// <param name="sop">SOP</param>
         /// <param name="rawItem">生データ</param>
         /// <returns>0/-1</returns>
-        internal int Get(int device, int count, int sop, out Cybevel.STSProcess.RawItem rawItem)
+        internal int Get(int device, int count, int sop, out RawItem rawItem)
         {
             // すべて
             if (count == -1)
@@ -173,7 +175,7 @@ namespace Cybevel.Rescaling_Process
             // leaves already processed entries unchanged.
             foreach (var rawItem in this)
             {
-                if (rawItem.IndexDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Original && rawItem.TriggerIndexs != null)
+                if (rawItem.IndexDataType == RawItem.RawItemDataType.Original && rawItem.TriggerIndexs != null)
                 {
                     float[] rescaledData = null;
                     if (OriginalMonitor)// true for 1214_0100.
@@ -181,13 +183,13 @@ namespace Cybevel.Rescaling_Process
                         // With OriginalMonitor set, the monitor's own trigger indices are
                         // resampled onto the target grid; otherwise the target grid is used as it
                         // is.
-                        Cybevel.STSProcess.CommonMethods.RescalingData(targetIndex, rawItem.TriggerIndexs, out rescaledData);
-                        rawItem.IndexDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Processed;
+                        CommonMethods.RescalingData(targetIndex, rawItem.TriggerIndexs, out rescaledData);
+                        rawItem.IndexDataType = RawItem.RawItemDataType.Processed;
                         rawItem.TriggerIndexs = rescaledData;
                     }
                     else// false for 8164090/5,3rd TLS as monitor.
                     {
-                        rawItem.IndexDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Processed;
+                        rawItem.IndexDataType = RawItem.RawItemDataType.Processed;
                         // The same targetIndex array is shared by reference with the caller and
                         // every matching entry, so changing it later affects them all.
                         rawItem.TriggerIndexs = targetIndex;
@@ -219,13 +221,13 @@ namespace Cybevel.Rescaling_Process
 
             // Still Original (not yet aligned) is reported as -30, the same as a missing entry; -1
             // is left for any other non-Processed state.
-            if (rawItem.IndexDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Original || rawItem.TriggerIndexs == null)
+            if (rawItem.IndexDataType == RawItem.RawItemDataType.Original || rawItem.TriggerIndexs == null)
             {
                 rescalingIndex = null;
                 return -30;
             }
 
-            if (rawItem.IndexDataType != Cybevel.STSProcess.RawItem.RawItemDataType.Processed)
+            if (rawItem.IndexDataType != RawItem.RawItemDataType.Processed)
             {
                 rescalingIndex = null;
                 return -1;
@@ -245,14 +247,14 @@ namespace Cybevel.Rescaling_Process
         {
             foreach (var rawItem in this)
             {
-                if (rawItem.IndexDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Original && rawItem.TriggerIndexs != null)
+                if (rawItem.IndexDataType == RawItem.RawItemDataType.Original && rawItem.TriggerIndexs != null)
                 {
 
                     float[] rescaledData = null;
                     // The resampled indices go to MPMIndexs, while TriggerIndexs takes the target
                     // grid, so both grids stay available to later steps.
-                    Cybevel.STSProcess.CommonMethods.RescalingData(targetIndex, rawItem.TriggerIndexs, out rescaledData);
-                    rawItem.IndexDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Processed;
+                    CommonMethods.RescalingData(targetIndex, rawItem.TriggerIndexs, out rescaledData);
+                    rawItem.IndexDataType = RawItem.RawItemDataType.Processed;
                     rawItem.MPMIndexs = rescaledData;
                     rawItem.TriggerIndexs = targetIndex;
                 }
@@ -280,13 +282,13 @@ namespace Cybevel.Rescaling_Process
                 return -30;
             }
 
-            if (rawItem.IndexDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Original || rawItem.TriggerIndexs == null)
+            if (rawItem.IndexDataType == RawItem.RawItemDataType.Original || rawItem.TriggerIndexs == null)
             {
                 rescalingIndex = null;
                 return -30;
             }
 
-            if (rawItem.IndexDataType != Cybevel.STSProcess.RawItem.RawItemDataType.Processed)
+            if (rawItem.IndexDataType != RawItem.RawItemDataType.Processed)
             {
                 rescalingIndex = null;
                 return -1;
@@ -373,7 +375,7 @@ namespace Cybevel.Rescaling_Process
             foreach (var item in this)
             {
                 // 対象のコレクションがあった場合
-                if (item.MonitorDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Original && item.Monitors != null)
+                if (item.MonitorDataType == RawItem.RawItemDataType.Original && item.Monitors != null)
                 {
                     // バッファ確保
                     if (buff.Length != item.Monitors.Length)
@@ -396,7 +398,7 @@ namespace Cybevel.Rescaling_Process
                             // Each sample is interpolated on the line through the previous (x=0)
                             // and current (x=1) samples at x = 1 + offset. For example, with
                             // offset 0.5, previous 2 and current 4, the result is 5.
-                            buff[i] = (float)(Cybevel.STSProcess.CommonMethods.Cal_Interpolation(0, item.Monitors[i - 1], 1, item.Monitors[i], 1 + offset));
+                            buff[i] = (float)(CommonMethods.Cal_Interpolation(0, item.Monitors[i - 1], 1, item.Monitors[i], 1 + offset));
                         }
                     }
                     // The copy is made back into the existing Monitors array, so callers holding
@@ -435,15 +437,15 @@ namespace Cybevel.Rescaling_Process
             var buff = new float[0];
 
             // メモリの最適化
-            Cybevel.STSProcess.CommonMethods.Memory_Zip(System.Diagnostics.Process.GetCurrentProcess().Handle);
+            CommonMethods.Memory_Zip(Process.GetCurrentProcess().Handle);
 
             // Entries qualify only once indices are Processed and monitors are still Original, so
             // Set_Rescaling_Index must run first and each entry is converted only once.
             foreach (var item in this)
             {
                 // 目標値が設定されているコレクションがあった場合
-                if (item.IndexDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Processed
-                    && item.MonitorDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Original
+                if (item.IndexDataType == RawItem.RawItemDataType.Processed
+                    && item.MonitorDataType == RawItem.RawItemDataType.Original
                     && item.TriggerIndexs != null
                     && item.Monitors != null)
                 {
@@ -454,17 +456,17 @@ namespace Cybevel.Rescaling_Process
                     }
 
                     // リサンプリング
-                    Cybevel.STSProcess.CommonMethods.RescalingData(item.TriggerIndexs, item.Monitors, out buff);
+                    CommonMethods.RescalingData(item.TriggerIndexs, item.Monitors, out buff);
 
                     // リニア＝＞対数変換
                     for (int i = 0; i < buff.Length; i++)
                     {
                         // The conversion to dBm runs after resampling, so interpolation happens on
                         // linear voltages rather than on dB values.
-                        buff[i] = Cybevel.STSProcess.CommonMethods.Cal_Voltage_To_dBm(buff[i]);
+                        buff[i] = CommonMethods.Cal_Voltage_To_dBm(buff[i]);
                     }
             
-                    item.MonitorDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Processed;
+                    item.MonitorDataType = RawItem.RawItemDataType.Processed;
                     // ToArray gives each entry its own copy, so later reuse of the buffer cannot
                     // overwrite monitors already stored.
                     item.Monitors = buff.ToArray();
@@ -484,21 +486,21 @@ namespace Cybevel.Rescaling_Process
             foreach (var item in this)
             {
                 // 目標値が設定されているコレクションがあった場合
-                if (item.IndexDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Processed
-                    && item.MonitorDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Original
+                if (item.IndexDataType == RawItem.RawItemDataType.Processed
+                    && item.MonitorDataType == RawItem.RawItemDataType.Original
                     && item.TriggerIndexs != null
                     && item.Monitors != null)// 0.25ms average
                 {
                     float[] rescaledMonitors = null;
-                    Cybevel.STSProcess.CommonMethods.RescalingData(item.TriggerIndexs, item.Monitors, out rescaledMonitors);
+                    CommonMethods.RescalingData(item.TriggerIndexs, item.Monitors, out rescaledMonitors);
 
-                    item.MonitorDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Processed;
+                    item.MonitorDataType = RawItem.RawItemDataType.Processed;
                     item.Monitors = rescaledMonitors;
                 }
             }
 
             // メモリの最適化
-            Cybevel.STSProcess.CommonMethods.Memory_Zip(System.Diagnostics.Process.GetCurrentProcess().Handle);
+            CommonMethods.Memory_Zip(Process.GetCurrentProcess().Handle);
             return 0;
         }
         #endregion

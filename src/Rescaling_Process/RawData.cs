@@ -1,5 +1,7 @@
+using Cybevel.STSProcess;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 
 namespace Cybevel.Rescaling_Process
@@ -7,7 +9,7 @@ namespace Cybevel.Rescaling_Process
     /// <summary>
     /// 生データクラス
     /// </summary>
-    public class RawData : List<Cybevel.STSProcess.RawItem>
+    public class RawData : List<RawItem>
     {
         /// <summary>
         /// データ制御オブジェクト
@@ -51,11 +53,11 @@ namespace Cybevel.Rescaling_Process
         internal int Add(int device, int slot, int channel, int range, int sop, int count, float[] powers, float[] rescaledPowers = null)
         {
             // メモリの最適化
-            Cybevel.STSProcess.CommonMethods.Memory_Zip(System.Diagnostics.Process.GetCurrentProcess().Handle);
+            CommonMethods.Memory_Zip(Process.GetCurrentProcess().Handle);
 
             // An entry is identified by all six keys, so repeated calls for the same sweep
             // overwrite it rather than append.
-            Cybevel.STSProcess.RawItem temp = null;
+            RawItem temp = null;
 
             // デバイスで抽出
             temp = this.FirstOrDefault(q => q.Device == device &&
@@ -66,7 +68,7 @@ namespace Cybevel.Rescaling_Process
                                       q.SweepCount == count);
             if (temp == null)
             {
-                temp = new Cybevel.STSProcess.RawItem()
+                temp = new RawItem()
                 {
                     Device = device,
                     Slot = slot,
@@ -84,8 +86,8 @@ namespace Cybevel.Rescaling_Process
             {
                 // Setting raw powers also resets the index state to Original, which lets
                 // Set_Rescaling_Index accept this entry again.
-                temp.PowerDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Original;
-                temp.IndexDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Original;
+                temp.PowerDataType = RawItem.RawItemDataType.Original;
+                temp.IndexDataType = RawItem.RawItemDataType.Original;
                 temp.Powers = powers;
             }
 
@@ -94,13 +96,13 @@ namespace Cybevel.Rescaling_Process
             {
                 // Rescaled powers override raw powers passed in the same call, and mark the index
                 // as Processed.
-                temp.PowerDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Processed;
-                temp.IndexDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Processed;
+                temp.PowerDataType = RawItem.RawItemDataType.Processed;
+                temp.IndexDataType = RawItem.RawItemDataType.Processed;
                 temp.Powers = rescaledPowers;
             }
             // Monitor state is always set to NoData here, because monitors are held in
             // MonitorData.
-            temp.MonitorDataType = Cybevel.STSProcess.RawItem.RawItemDataType.NoData;
+            temp.MonitorDataType = RawItem.RawItemDataType.NoData;
 
             return 0;
         }
@@ -115,7 +117,7 @@ namespace Cybevel.Rescaling_Process
         /// <param name="sop">SOP</param>
         /// <param name="rawItem">生データ</param>
         /// <returns></returns>
-        internal int Get(int device, int slot, int channel, int range, int sop, out Cybevel.STSProcess.RawItem rawItem)
+        internal int Get(int device, int slot, int channel, int range, int sop, out RawItem rawItem)
         {
             // コレクション取得
             rawItem = this.FirstOrDefault(q => q.Device == device &&
@@ -199,7 +201,7 @@ namespace Cybevel.Rescaling_Process
                     && (range < 0 || q.Range == range));
 
                 // パワーデータが存在するか
-                if (rawItem == null || rawItem.Powers == null || rawItem.IndexDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Processed)
+                if (rawItem == null || rawItem.Powers == null || rawItem.IndexDataType == RawItem.RawItemDataType.Processed)
                 {
                     // An entry whose indices are already Processed is refused with -30, so each
                     // entry is aligned only once until Add resets it.
@@ -212,13 +214,13 @@ namespace Cybevel.Rescaling_Process
                     // In SME mode or with the MPM monitor, the target grid is stored unchanged and
                     // shared by reference with the caller.
                     rawItem.MPMIndexs = targetIndex;
-                    rawItem.IndexDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Processed;
+                    rawItem.IndexDataType = RawItem.RawItemDataType.Processed;
                 }
                 else
                 {
                     // インデックス0起点に変更
                     rawItem.MPMIndexs = Set_Index_Align(targetIndex);
-                    rawItem.IndexDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Processed;
+                    rawItem.IndexDataType = RawItem.RawItemDataType.Processed;
                 }
             }
             return 0;
@@ -246,7 +248,7 @@ namespace Cybevel.Rescaling_Process
                     && (range < 0 || q.Range == range));
 
                 // パワーデータが存在するか
-                if (rawItem == null || rawItem.Powers == null || rawItem.IndexDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Processed)
+                if (rawItem == null || rawItem.Powers == null || rawItem.IndexDataType == RawItem.RawItemDataType.Processed)
                 {
                     return -30;
                 }
@@ -254,7 +256,7 @@ namespace Cybevel.Rescaling_Process
                 // For the TSL monitor, the target grid is always stored unchanged, without
                 // alignment.
                 rawItem.MPMIndexs = targetIndex;
-                rawItem.IndexDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Processed;
+                rawItem.IndexDataType = RawItem.RawItemDataType.Processed;
             }
             return 0;
         }
@@ -309,7 +311,7 @@ namespace Cybevel.Rescaling_Process
         public int Cal_MPM_index_offset(double offset)
         {
             // メモリの最適化
-            Cybevel.STSProcess.CommonMethods.Memory_Zip(System.Diagnostics.Process.GetCurrentProcess().Handle);
+            CommonMethods.Memory_Zip(Process.GetCurrentProcess().Handle);
 
             // オフセットがない場合は無視
             if (offset == 0)
@@ -326,7 +328,7 @@ namespace Cybevel.Rescaling_Process
                 foreach (var item in this)
                 {
                     // 対象のコレクションがあった場合
-                    if (item.PowerDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Original && item.Powers != null)
+                    if (item.PowerDataType == RawItem.RawItemDataType.Original && item.Powers != null)
                     {
                         // バッファ確保
                         if (buff.Length != item.Powers.Length)
@@ -347,7 +349,7 @@ namespace Cybevel.Rescaling_Process
                                 // This applies the same interpolation as MonitorData: the line
                                 // through the previous (x=0) and current (x=1) samples, evaluated
                                 // at x = 1 + offset.
-                                buff[i] = (float)(Cybevel.STSProcess.CommonMethods.Cal_Interpolation(0, item.Powers[i - 1], 1, item.Powers[i], 1 + offset));
+                                buff[i] = (float)(CommonMethods.Cal_Interpolation(0, item.Powers[i - 1], 1, item.Powers[i], 1 + offset));
                             }
                         }
                         // The copy is made back into the existing Powers array, and the state
@@ -367,21 +369,21 @@ namespace Cybevel.Rescaling_Process
         public int Set_Rescaling_Powers()
         {
             // メモリの最適化
-            Cybevel.STSProcess.CommonMethods.Memory_Zip(System.Diagnostics.Process.GetCurrentProcess().Handle);
+            CommonMethods.Memory_Zip(Process.GetCurrentProcess().Handle);
             foreach (var item in this)
             {
                 float[] rescaledPowers = null;
 
                 // 目標値が設定されているコレクションがあった場合
-                if (item.PowerDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Original && item.Powers != null
-                    && item.IndexDataType == Cybevel.STSProcess.RawItem.RawItemDataType.Processed && item.MPMIndexs != null)// 0.25ms average
+                if (item.PowerDataType == RawItem.RawItemDataType.Original && item.Powers != null
+                    && item.IndexDataType == RawItem.RawItemDataType.Processed && item.MPMIndexs != null)// 0.25ms average
                 {
                     // リスケール
-                    Cybevel.STSProcess.CommonMethods.RescalingData(item.MPMIndexs, item.Powers, out rescaledPowers);
+                    CommonMethods.RescalingData(item.MPMIndexs, item.Powers, out rescaledPowers);
 
                     // Marking powers Processed keeps a second call from resampling the same data
                     // again.
-                    item.PowerDataType = Cybevel.STSProcess.RawItem.RawItemDataType.Processed;
+                    item.PowerDataType = RawItem.RawItemDataType.Processed;
                     item.Powers = rescaledPowers;
                 }
             }

@@ -208,14 +208,14 @@ namespace Cybevel.STSProcess
         /// Runs only in a 32-bit process. Passing -1 for both sizes asks Windows to trim the
         /// working set. Pending messages are pumped first.
         /// </summary>
-        internal static void Memory_Zip(System.IntPtr process)
+        internal static void Memory_Zip(IntPtr process)
         {
             if (!Environment.Is64BitProcess)
             {
                 Application.DoEvents();
                 SetProcessWorkingSetSize(process, -1, -1);
-                System.GC.Collect();
-                System.GC.WaitForPendingFinalizers();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
             }
         }
 

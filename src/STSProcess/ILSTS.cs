@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using Cybevel.Rescaling_Process;
 
@@ -185,7 +186,7 @@ namespace Cybevel.STSProcess
 
         private float[] Cal_IL(float[] measPower, float[] measMonitor, float[] refPower, float[] refMonitor)
         {
-            CommonMethods.Memory_Zip(System.Diagnostics.Process.GetCurrentProcess().Handle);
+            CommonMethods.Memory_Zip(Process.GetCurrentProcess().Handle);
             float[] ilData = new float[refPower.Length];
             for (int i = 0; i < ilData.Length; i++)
             {
@@ -210,7 +211,7 @@ namespace Cybevel.STSProcess
         /// <returns></returns>
         private int Cal_IL_Merge(float[,] measPower, float[,] measMonitor, float[] refPower, float[] refMonitor, int[] ranges, Module_Type type, ref float[] ilData)
         {
-            CommonMethods.Memory_Zip(System.Diagnostics.Process.GetCurrentProcess().Handle);
+            CommonMethods.Memory_Zip(Process.GetCurrentProcess().Handle);
             // Rows are ranges and columns are wavelength points. Every column count must equal the
             // reference length.
             if (ranges.Length != measPower.GetLength(0) ||
@@ -260,7 +261,7 @@ namespace Cybevel.STSProcess
             //for each itme in the list,find all the item with STSMPMnumber and STSSlotnumber and STSchannelnumber items in Rawdata
             List<STSDataStruct> analysisCon = new List<STSDataStruct>();
             STSDataStruct _data = new STSDataStruct();
-            CommonMethods.Memory_Zip(System.Diagnostics.Process.GetCurrentProcess().Handle);
+            CommonMethods.Memory_Zip(Process.GetCurrentProcess().Handle);
             //find all the same condition in Rawdata and check sweepcount
             foreach (RawItem item in Rawdata)
             {
@@ -408,7 +409,7 @@ namespace Cybevel.STSProcess
             //for each itme in the list,find all the item with STSMPMnumber and STSSlotnumber and STSchannelnumber items in Rawdata
             List<STSDataStruct> analysisCon = new List<STSDataStruct>();
             STSDataStruct _data = new STSDataStruct();
-            CommonMethods.Memory_Zip(System.Diagnostics.Process.GetCurrentProcess().Handle);
+            CommonMethods.Memory_Zip(Process.GetCurrentProcess().Handle);
             //find all the same condition in Rawdata and check sweepcount
             foreach (RawItem item in Rawdata)
             {
