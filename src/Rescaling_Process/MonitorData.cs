@@ -42,10 +42,8 @@ namespace Cybevel.Rescaling_Process
         {
             // Monitor entries are keyed by device, sweep count and SOP only; Range is always -1,
             // so lookups elsewhere must also match Range == -1.
-            RawItem temp = null;
-
             // デバイスで抽出
-            temp = this.FirstOrDefault(q => q.Device == device && q.SweepCount == count && q.SOP == sop && q.Range == -1);
+            RawItem temp = this.FirstOrDefault(q => q.Device == device && q.SweepCount == count && q.SOP == sop && q.Range == -1);
 
             // Calling Add again with the same device, count and SOP reuses the existing entry
             // rather than adding a duplicate, so null arrays leave earlier data in place.

@@ -187,10 +187,9 @@ namespace Cybevel.Rescaling_Process
             // Clear all referecne data in channel unit
             Clear_Refdata(setting);
 
-            var ret = 0;
             // Power is stored as processed data with no trigger data; the monitor array is then
             // attached to the same stored item.
-            ret = Refdata.Add(setting.MPMNumber, setting.SlotNumber, setting.ChannelNumber, setting.RangeNumber, setting.SOP, setting.SweepCount, null, MPMData);
+            var ret = Refdata.Add(setting.MPMNumber, setting.SlotNumber, setting.ChannelNumber, setting.RangeNumber, setting.SOP, setting.SweepCount, null, MPMData);
             if (ret != STSDLL.NO_ERR) return ret;
             RawItem data;
             // The item just added is fetched back so that its monitor data can be set in place.
@@ -230,8 +229,7 @@ namespace Cybevel.Rescaling_Process
             Rawdata.Clear();
             MonitorRawdata.Clear();
 
-            var ret = 0;
-            ret = Rawdata.Add(0, 0, 1, 1, 0, 1, null, powerData);
+            var ret = Rawdata.Add(0, 0, 1, 1, 0, 1, null, powerData);
             if (ret != STSDLL.NO_ERR) return ret;
             return MonitorRawdata.Add(0, 1, 0, null, null, monitorData);
         }
@@ -286,8 +284,7 @@ namespace Cybevel.Rescaling_Process
         /// <returns>The return code shows the status of function.</returns>
         public int Clear_Refdata(STSDataStruct setting)
         {
-            var ret = 0;
-            ret = Clear_Ref_Monitordata(setting.MPMNumber, setting.SweepCount, setting.SOP);
+            var ret = Clear_Ref_Monitordata(setting.MPMNumber, setting.SweepCount, setting.SOP);
             if (ret != STSDLL.NO_ERR) return ret;
             return Clear_Ref_MPMdata(setting.MPMNumber, setting.SlotNumber, setting.ChannelNumber, setting.RangeNumber, setting.SOP);
         }
@@ -309,8 +306,7 @@ namespace Cybevel.Rescaling_Process
         /// <returns>The return code shows the status of function.</returns> 
         public int Clear_Measdata(STSDataStruct setting)
         {
-            var ret = 0;
-            ret = Clear_Meas_Monitordata(setting.MPMNumber, setting.SweepCount, setting.SOP);
+            var ret = Clear_Meas_Monitordata(setting.MPMNumber, setting.SweepCount, setting.SOP);
             if (ret != STSDLL.NO_ERR) return ret;
             return Clear_Meas_MPMdata(setting.MPMNumber, setting.SlotNumber, setting.ChannelNumber, setting.RangeNumber, setting.SOP);
         }

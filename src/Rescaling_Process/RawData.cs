@@ -57,10 +57,8 @@ namespace Cybevel.Rescaling_Process
 
             // An entry is identified by all six keys, so repeated calls for the same sweep
             // overwrite it rather than append.
-            RawItem temp = null;
-
             // デバイスで抽出
-            temp = this.FirstOrDefault(q => q.Device == device &&
+            RawItem temp = this.FirstOrDefault(q => q.Device == device &&
                                       q.Slot == slot &&
                                       q.Channel == channel &&
                                       q.Range == range &&

@@ -188,9 +188,7 @@ namespace Cybevel.Rescaling_Process
 
             MonitorRefdata.SmeMode = isSmeMode;
 
-            int result = 0;
-
-            result = Cal_Ref_MPMIndex_offset();
+            int result = Cal_Ref_MPMIndex_offset();
             if (result < 0) return result;
 
             result = Cal_Ref_Rescaling_Index();
@@ -224,8 +222,7 @@ namespace Cybevel.Rescaling_Process
             MonitorRawdata.MonitorUseMPM = isRefModule;
             MonitorRawdata.OriginalMonitor = this.IsOriginalMonitor;
 
-            int result = 0;
-            result = Cal_Meas_MPMIndex_offset();
+            int result = Cal_Meas_MPMIndex_offset();
             if (result < 0) return result;
 
             result = Cal_Meas_Rescaling_Index();
@@ -258,9 +255,7 @@ namespace Cybevel.Rescaling_Process
 
             MonitorRefdata.SmeMode = true;
 
-            int result = 0;
-
-            result = Cal_Ref_MPMIndex_offset_TSLMonitor();
+            int result = Cal_Ref_MPMIndex_offset_TSLMonitor();
             if (result < 0) return result;
 
             result = Cal_Ref_Rescaling_Index_TSLMonitor();
@@ -289,8 +284,7 @@ namespace Cybevel.Rescaling_Process
             // path.
             MonitorRefdata.SmeMode = true;
 
-            int result = 0;
-            result = Cal_Meas_MPMIndex_offset_TSLMonitor();
+            int result = Cal_Meas_MPMIndex_offset_TSLMonitor();
             if (result < 0) return result;
 
             result = Cal_Meas_Rescaling_Index_TSLMonitor();
@@ -315,8 +309,7 @@ namespace Cybevel.Rescaling_Process
         /// </summary>
         protected int Cal_Ref_Rescaling_Index()
         {
-            int result = 0;
-            result = Make_Target_Index();
+            int result = Make_Target_Index();
             if (result < 0) return result;
 
             int RawDataCount = 0;
@@ -357,8 +350,7 @@ namespace Cybevel.Rescaling_Process
         protected int Cal_Meas_Rescaling_Index()
         {
 
-            int result = 0;
-            result = Make_Target_Index();
+            int result = Make_Target_Index();
             if (result < 0) return result;
 
             MonitorRawdata.Set_Rescaling_Index(targetIndexs);
@@ -402,8 +394,7 @@ namespace Cybevel.Rescaling_Process
 
         protected int Cal_Ref_Rescaling_Index_TSLMonitor()
         {
-            int result = 0;
-            result = Make_Target_Index();
+            int result = Make_Target_Index();
             if (result < 0) return result;
 
             int RawDataCount = 0;
@@ -441,9 +432,7 @@ namespace Cybevel.Rescaling_Process
 
         protected int Cal_Meas_Rescaling_Index_TSLMonitor()
         {
-            int result = 0;
-
-            result = Make_Target_Index();
+            int result = Make_Target_Index();
             if (result < 0) return result;
 
             MonitorRawdata.Set_Rescaling_Index_TSLMonitor(targetIndexs);
@@ -685,9 +674,7 @@ namespace Cybevel.Rescaling_Process
         public int Get_Meas_RawData(STSDataStruct setting, ref float[] rawData, ref float[] monitor)
         {
             RawItem rawObj = null;
-            int result = 0;
-
-            result = Rawdata.Get(setting.MPMNumber, setting.SlotNumber, setting.ChannelNumber, setting.RangeNumber, setting.SOP, out rawObj);
+            int result = Rawdata.Get(setting.MPMNumber, setting.SlotNumber, setting.ChannelNumber, setting.RangeNumber, setting.SOP, out rawObj);
 
             if (result < 0 || rawObj == null)
                 return -1113;
