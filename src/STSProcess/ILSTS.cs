@@ -386,7 +386,7 @@ namespace Cybevel.STSProcess
                             && q.SOP == setting.SOP);
             if (_ilItem == null)
             {
-                return -1;
+                return (int)ReturnValue.ERROR;
             }
             CommonMethods.CopyArray(ref ilData, _ilItem.ILData);
             return (int)ReturnValue.NORMAL;
@@ -551,7 +551,7 @@ namespace Cybevel.STSProcess
                             && q.SOP == setting.SOP);
             if (_ilItem == null)
             {
-                return -1;
+                return (int)ReturnValue.ERROR;
             }
             CommonMethods.CopyArray(ref ilData, _ilItem.ILData);
             return (int)ReturnValue.NORMAL;
