@@ -403,7 +403,7 @@ namespace Cybevel.STSProcess
                 }
             }
 
-            // Solve the simultaneous equations of 第1行, 第2行 .. 第n行.
+            // Solve the simultaneous equations of row 1, row 2 .. row n.
             for (int k = 0; k < RowLength; k++)
             {
                 // Partial pivoting: the row at or below k with the largest |pfMatInv[t,k]| is swapped
